@@ -1,0 +1,31 @@
+namespace AX.Verifier
+{
+    using System.Runtime.InteropServices;
+
+    using AX.Verifier.Null;
+    using AX.Verifier.Linux;
+    using AX.Verifier.Win;
+
+    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    internal static class VerifierFactory
+    {
+        /// <summary>
+        /// Windows is tested first, so the public key is passed only to the Windows verifier; any
+        /// other OS gets the null verifier.
+        /// </summary>
+        public static IVerifier Create()
+        {
+            switch (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                case true:
+                    return new WinVerifier(VerifierConfiguration.PublicKey);
+            }
+            switch (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            {
+                case true:
+                    return new LinuxVerifier();
+            }
+            return new NullVerifier();
+        }
+    }
+}
