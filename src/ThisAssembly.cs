@@ -8,73 +8,51 @@ using System.Reflection;
 internal static partial class ThisAssembly
 {
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>Gets the commit ID for the source from which this assembly was built.</summary>
     internal const string GitCommitId = "723c28961e68c2ed44df9abf1b092733e7990bc1";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly {
     /// <summary>The value of the MSBuild evaluated `Configuration` property.</summary>
     internal const string AssemblyConfiguration = "Release";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly {
     /// <summary>Defines the temporal commit hash from which the assembly is built.</summary>
     internal static readonly System.DateTime GitCommitDate = new System.DateTime(637830159930000000, System.DateTimeKind.Utc);
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly {
     /// <summary>Gets the full version as a string.</summary>
     internal const string AssemblyFileVersion = "0.11.1.15474";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly {
     /// <summary>Gets a value indicating whether this assembly was built in a public build server environment.</summary>
     internal const bool IsPublicRelease = true;
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly {
     /// <summary>Defines the version of the assembly version without pre-release and build metadata.</summary>
     internal const string AssemblyVersion = "0.11.0.0";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>Defines the name of the root namespace for the project where you invoke ThisAssembly from.</summary>
     internal const string RootNamespace = "AX.Simatic.PLCLoader.CLI";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>Gets a value indicating whether this build was produced by a pre-release version of Nerdbank.GitVersioning.</summary>
     internal const bool IsPrerelease = false;
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>The version with full metadata.</summary>
     internal const string AssemblyInformationalVersion = "0.11.1+723c28961e";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>Defines the simple name of the assembly.</summary>
     internal const string AssemblyName = "sld";
 }
-[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Nerdbank.GitVersioning.Tasks", "3.4.255.64262")]
-[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute]
 internal static partial class ThisAssembly
 {
     /// <summary>Defines the title of the assembly.</summary>

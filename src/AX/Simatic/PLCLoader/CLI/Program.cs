@@ -65,7 +65,7 @@ namespace AX.Simatic.PLCLoader.CLI
         /// <returns>Exit code.</returns>
         internal static int Run(string[] args, ISimaticLoaderFactory loaderFactory)
         {
-            (var app, var logger) = InitializeApplication(loaderFactory);
+            (var app, var getLogger) = InitializeApplication(loaderFactory);
 
             // Maps failures to exit codes: 0 means success, 1 means a failed download,
             // int.MaxValue means a parse or unexpected error, and a range lock error returns its
@@ -84,23 +84,23 @@ namespace AX.Simatic.PLCLoader.CLI
                 app.Error.WriteLine(ex.Message);
                 // The logger may still be null here, because it is only created after parsing
                 // succeeds with both required options.
-                logger?.LogError(ex, ex.Message);
+                getLogger()?.LogError(ex, ex.Message);
                 return ex.ErrorCode;
             }
             catch (Exception ex)
             {
                 // Unexpected errors are only logged, so without a logger nothing is printed for
                 // them.
-                logger?.LogError(ex, ex.Message);
+                getLogger()?.LogError(ex, ex.Message);
                 return int.MaxValue;
             }
         }
 
         /// <summary>
-        /// The returned logger is always null at this point, because it is assigned later in the
-        /// parse callback; the exception handlers in Run therefore see null.
+        /// The logger is assigned later in the parse callback, so it is returned as a function that
+        /// reads it when the exception handlers in Run need it.
         /// </summary>
-        private static (CommandLineApplication, ILogger) InitializeApplication(ISimaticLoaderFactory loaderFactory)
+        private static (CommandLineApplication, Func<ILogger>) InitializeApplication(ISimaticLoaderFactory loaderFactory)
         {
             var app = new CommandLineApplication(PhysicalConsole.Singleton)
             {
@@ -193,7 +193,7 @@ namespace AX.Simatic.PLCLoader.CLI
                 return success ? 0 : 1;
             });
 
-            return (app, appLogger);
+            return (app, () => appLogger);
         }
 
         private static byte[] ReadCertificate(string pathToCertificate)
