@@ -8,6 +8,7 @@ namespace AX.Simatic.Loader.Download.Online
     using System.IO.Compression;
     using System.Linq;
     using System.Security.Cryptography;
+    using System.Text;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
 
@@ -112,7 +113,7 @@ namespace AX.Simatic.Loader.Download.Online
                 return false;
             }
             var digests = new Dictionary<string, string>();
-            foreach (Match line in Regex.Matches(System.Text.Encoding.UTF8.GetString(checksums), @"^([0-9a-fA-F]{64}) [ *](.+?)\r?$", RegexOptions.Multiline))
+            foreach (Match line in Regex.Matches(Encoding.UTF8.GetString(checksums), @"^([0-9a-fA-F]{64}) [ *](.+?)\r?$", RegexOptions.Multiline))
             {
                 digests[line.Groups[2].Value] = line.Groups[1].Value;
             }
