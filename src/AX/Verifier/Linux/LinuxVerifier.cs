@@ -1,10 +1,8 @@
 namespace AX.Verifier.Linux
 {
-    using System;
     using System.IO;
     using System.Reflection;
     using System.Reflection.PortableExecutable;
-    using System.Text;
 
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     internal sealed class LinuxVerifier : IVerifier
@@ -15,25 +13,13 @@ namespace AX.Verifier.Linux
         /// </summary>
         public (bool success, string result) CheckReferencedAssembliesAreSignedWithCorrectCertificate(Assembly assembly)
         {
-            var failures = new StringBuilder();
-            foreach (var file in (assembly ?? Assembly.GetEntryAssembly()).GetReferencedAssembliesRecursive())
+            return IVerifier.CheckEachFile(assembly, file =>
             {
-                try
+                using (var reader = new PEReader(File.OpenRead(file)))
                 {
-                    using (var reader = new PEReader(File.OpenRead(file)))
-                    {
-                        if (reader.PEHeaders.PEHeader.CertificateTableDirectory.Size == 0)
-                        {
-                            failures.AppendLine($"{file}: not signed");
-                        }
-                    }
+                    return reader.PEHeaders.PEHeader.CertificateTableDirectory.Size == 0 ? "not signed" : null;
                 }
-                catch (Exception ex)
-                {
-                    failures.AppendLine($"{file}: {ex.Message}");
-                }
-            }
-            return (failures.Length == 0, failures.ToString());
+            });
         }
     }
 }

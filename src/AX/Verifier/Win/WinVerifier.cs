@@ -3,7 +3,6 @@ namespace AX.Verifier.Win
     using System;
     using System.Reflection;
     using System.Security.Cryptography.X509Certificates;
-    using System.Text;
 
     [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     internal sealed class WinVerifier : IVerifier
@@ -22,25 +21,13 @@ namespace AX.Verifier.Win
         /// </summary>
         public (bool success, string result) CheckReferencedAssembliesAreSignedWithCorrectCertificate(Assembly assembly)
         {
-            var failures = new StringBuilder();
-            foreach (var file in (assembly ?? Assembly.GetEntryAssembly()).GetReferencedAssembliesRecursive())
+            return IVerifier.CheckEachFile(assembly, file =>
             {
-                try
-                {
 #pragma warning disable SYSLIB0057 // X509CertificateLoader reads no Authenticode signer.
-                    var signer = X509Certificate.CreateFromSignedFile(file);
+                var signer = X509Certificate.CreateFromSignedFile(file);
 #pragma warning restore SYSLIB0057
-                    if (!string.Equals(signer.GetPublicKeyString(), publicKey, StringComparison.OrdinalIgnoreCase))
-                    {
-                        failures.AppendLine($"{file}: signed with another key");
-                    }
-                }
-                catch (Exception ex)
-                {
-                    failures.AppendLine($"{file}: {ex.Message}");
-                }
-            }
-            return (failures.Length == 0, failures.ToString());
+                return string.Equals(signer.GetPublicKeyString(), publicKey, StringComparison.OrdinalIgnoreCase) ? null : "signed with another key";
+            });
         }
     }
 }
