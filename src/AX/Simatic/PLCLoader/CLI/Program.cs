@@ -65,7 +65,7 @@ namespace AX.Simatic.PLCLoader.CLI
         /// <returns>Exit code.</returns>
         internal static int Run(string[] args, ISimaticLoaderFactory loaderFactory)
         {
-            (var app, var getLogger) = InitializeApplication(loaderFactory);
+            (var app, var getLogger, var getServiceProvider) = InitializeApplication(loaderFactory);
 
             // Maps failures to exit codes: 0 means success, 1 means a failed download,
             // int.MaxValue means a parse or unexpected error, and a range lock error returns its
@@ -94,13 +94,18 @@ namespace AX.Simatic.PLCLoader.CLI
                 getLogger()?.LogError(ex, ex.Message);
                 return int.MaxValue;
             }
+            finally
+            {
+                // Disposing the provider flushes the console log once the last message is written.
+                getServiceProvider()?.Dispose();
+            }
         }
 
         /// <summary>
-        /// The logger is assigned later in the parse callback, so it is returned as a function that
-        /// reads it when the exception handlers in Run need it.
+        /// The logger and its provider are assigned later in the parse callback, so they are returned
+        /// as functions that read them when Run's exception handlers and its cleanup need them.
         /// </summary>
-        private static (CommandLineApplication, Func<ILogger>) InitializeApplication(ISimaticLoaderFactory loaderFactory)
+        private static (CommandLineApplication, Func<ILogger>, Func<ServiceProvider>) InitializeApplication(ISimaticLoaderFactory loaderFactory)
         {
             var app = new CommandLineApplication(PhysicalConsole.Singleton)
             {
@@ -136,6 +141,7 @@ namespace AX.Simatic.PLCLoader.CLI
             var nonOverwritingStrategyOption = !FeatureNonOverwritingWriteStrategy ? null : app.Option<bool>("--non-overwriting", "Use non overwriting download strategy to keep TIA program in parallel", CommandOptionType.NoValue);
 
             ILogger appLogger = null;
+            ServiceProvider serviceProvider = null;
 
             app.OnParsingComplete(parseResult =>
             {
@@ -155,13 +161,11 @@ namespace AX.Simatic.PLCLoader.CLI
                     return;
                 }
 
-                // The provider is disposed when this block ends, while the logger created from it
-                // is used later during execution.
-                using (var serviceProvider = CreateServiceProvider(logLevel.HasValue() ? logLevel.ParsedValue : DefaultAppLogLevel))
-                {
-                    var loggerFactory = serviceProvider.GetService<ILoggerFactory>();
-                    appLogger = loggerFactory.CreateLogger(GetName);
-                }
+                // The provider stays alive until Run disposes it, after the logger created from it
+                // has been used during execution.
+                serviceProvider = CreateServiceProvider(logLevel.HasValue() ? logLevel.ParsedValue : DefaultAppLogLevel);
+                var loggerFactory = serviceProvider.GetService<ILoggerFactory>();
+                appLogger = loggerFactory.CreateLogger(GetName);
             });
 
             app.OnExecuteAsync(async (CancellationToken _) =>
@@ -193,7 +197,7 @@ namespace AX.Simatic.PLCLoader.CLI
                 return success ? 0 : 1;
             });
 
-            return (app, () => appLogger);
+            return (app, () => appLogger, () => serviceProvider);
         }
 
         private static byte[] ReadCertificate(string pathToCertificate)
