@@ -15,15 +15,13 @@ namespace AX.Verifier
         /// </summary>
         public static IVerifier Create()
         {
-            switch (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                case true:
-                    return new WinVerifier(VerifierConfiguration.PublicKey);
+                return new WinVerifier(VerifierConfiguration.PublicKey);
             }
-            switch (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                case true:
-                    return new LinuxVerifier();
+                return new LinuxVerifier();
             }
             return new NullVerifier();
         }
